@@ -4,7 +4,7 @@ namespace GK2ShoppingList
 {
     internal static class Cm
     {
-        public static ConfigDescription D(string description, string name, int order, bool advanced = false, AcceptableValueBase range = null, bool browsable = true)
+        public static ConfigDescription D(string description, string name, int order, bool advanced = false, AcceptableValueBase range = null, bool browsable = true, bool internalOnly = false)
         {
             ConfigurationManagerAttributes a = new ConfigurationManagerAttributes
             {
@@ -17,7 +17,7 @@ namespace GK2ShoppingList
             {
                 a.IsAdvanced = true;
             }
-            if (!browsable)
+            if (!browsable || internalOnly)
             {
                 a.Browsable = false;
             }

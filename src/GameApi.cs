@@ -44,8 +44,8 @@ namespace GK2ShoppingList
         }
 
         // The game's own language code; "ru" in the Russian build.
-        public static string Lang() => GameLang.Code();
-        public static bool IsRussian() => GameLang.Code().StartsWith("ru");
+        public static string Lang() => SaLang.Code();
+        public static bool IsRussian() => SaLang.Code().StartsWith("ru");
         public static string L(string key)
         {
             try { return LazyBearTechnology.LLBase.HasL(key) ? LazyBearTechnology.LLBase.L(key) : null; }
@@ -867,6 +867,23 @@ namespace GK2ShoppingList
         {
             string rep;
             return RepairSources(kind, id, out rep) != null;
+        }
+
+        // The game's day count since the start, or 0 outside a game.
+        public static int GameDay()
+        {
+            try { return MainGame.Instance.GameSave.environmentData.day; }
+            catch { return 0; }
+        }
+
+        // The game day a repair site was first seen gone from the world, kept for the session;
+        // asked only while none of a repair's sites stands.
+        private static readonly Dictionary<string, int> _siteLost = new Dictionary<string, int>();
+        public static int SiteLostDay(string wgoId)
+        {
+            int day;
+            if (!_siteLost.TryGetValue(wgoId, out day)) _siteLost[wgoId] = day = GameDay();
+            return day;
         }
 
         // Ids of every world object in the current game.

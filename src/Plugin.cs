@@ -1472,7 +1472,7 @@ namespace GK2ShoppingList
             Wheel.Remove();
             try { if (_window != null) _window.Destroy(); } catch { }
             try { _take?.Destroy(); } catch { }
-            try { Harmony.UnpatchID(Guid); } catch (Exception ex) { Log.LogWarning("Unpatch: " + ex.Message); }
+            try { new Harmony(Guid).UnpatchAll(Guid); } catch (Exception ex) { Log.LogWarning("Unpatch: " + ex.Message); }
             try { if (_overlay != null) Destroy(_overlay); } catch { }
             if (Instance == this) Instance = null;
         }

@@ -184,7 +184,7 @@ namespace GK2ShoppingList
             try
             {
                 var mg = MainGame.Instance;
-                return mg != null && mg.gameState == MainGame.GameState.Game && MainGame.PlayerData != null;
+                return mg != null && mg.gameState == MainGame.GameState.inGame && MainGame.PlayerData != null;
             }
             catch { return false; }
         }
@@ -207,10 +207,10 @@ namespace GK2ShoppingList
             // the next game entry.
             if (!warmedOnce)
             {
-                steps.Add(() => SaUi.Spr("comm-frame_1-border"));
-                steps.Add(() => SaUi.Font("small_font"));
-                steps.Add(() => SaUi.Font("small_font_bold"));
-                steps.Add(() => { foreach (var n in new[] { "left", "right", "up", "down", "diamond" }) SaUi.Shape(n); });
+                steps.Add(() => UiKit.Spr("comm-frame_1-border"));
+                steps.Add(() => UiKit.Font("small_font"));
+                steps.Add(() => UiKit.Font("small_font_bold"));
+                steps.Add(() => { foreach (var n in new[] { "left", "right", "up", "down", "diamond" }) UiKit.Shape(n); });
                 steps.Add(() => WheelIcon()); // the controller wheel's own icon
                 steps.Add(() => SaToast.Prepare());
                 foreach (var id in new[] { "sa", "codex", "sl", "tw", "mb", "zpp", "fd" })

@@ -45,8 +45,8 @@ namespace GK2ShoppingList
                 _go.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 
                 // Windows and toasts go under their own children, so a window never draws over the toasts.
-                _windowLayer = SaUi.Rect("WindowLayer", _go.transform);
-                _toastLayer = SaUi.Rect("ToastLayer", _go.transform);
+                _windowLayer = UiKit.Rect("WindowLayer", _go.transform);
+                _toastLayer = UiKit.Rect("ToastLayer", _go.transform);
                 foreach (var r in new[] { _windowLayer, _toastLayer })
                 {
                     r.anchorMin = Vector2.zero;

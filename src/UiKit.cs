@@ -31,8 +31,10 @@ internal static class UiKit
     public static readonly Color CountOk = new(1f, 0.765f, 0f, 1f); // #ffc300
     public static readonly Color CountLow = new(0.95f, 0.36f, 0.29f, 1f);
     public static readonly Color Tips = new(0.851f, 0.702f, 0.475f, 1f); // #d9b379
+    public static readonly Color Gold = new(0.957f, 0.784f, 0.408f, 1f); // #f4c868
 
     private static Dictionary<string, Sprite>? _sprites;
+    private static readonly Dictionary<string, Sprite> _shapes = new();
     private static Dictionary<string, TMP_FontAsset>? _fonts;
     private static Material? _iconMaterial;
     private static bool _iconMaterialSearched;
@@ -77,6 +79,37 @@ internal static class UiKit
                     Plugin.Log.LogWarning($"UI sprite not found: {w}");
         }
         return _sprites.TryGetValue(name, out var s) ? s : null;
+    }
+
+    /// <summary>
+    /// A small white shape drawn once and kept: an arrow ("left", "right", "up", "down") or a
+    /// "diamond", tinted by the Image that shows it.
+    /// </summary>
+    public static Sprite Shape(string name)
+    {
+        if (_shapes.TryGetValue(name, out var cached) && cached != null) return cached;
+        const int n = 16;
+        var tex = new Texture2D(n, n, TextureFormat.RGBA32, false);
+        for (int y = 0; y < n; y++)
+            for (int x = 0; x < n; x++)
+            {
+                // Distances from the middle, in 0..1; an arrow is a triangle pointing its way.
+                float u = (x + 0.5f) / n * 2f - 1f, v = (y + 0.5f) / n * 2f - 1f;
+                bool inside = name switch
+                {
+                    "left" => Mathf.Abs(v) <= (u + 1f) / 2f,
+                    "right" => Mathf.Abs(v) <= (1f - u) / 2f,
+                    "up" => Mathf.Abs(u) <= (1f - v) / 2f,
+                    "down" => Mathf.Abs(u) <= (v + 1f) / 2f,
+                    _ => Mathf.Abs(u) + Mathf.Abs(v) <= 1f,
+                };
+                tex.SetPixel(x, y, inside ? Color.white : new Color(1f, 1f, 1f, 0f));
+            }
+        tex.Apply();
+        var sp = Sprite.Create(tex, new Rect(0, 0, n, n), new Vector2(0.5f, 0.5f), 100f);
+        sp.name = "shape_" + name;
+        _shapes[name] = sp;
+        return sp;
     }
 
     /// <summary>
@@ -253,7 +286,7 @@ internal static class UiKit
         return tmp;
     }
 
-    public static Image Icon(RectTransform rt, string? iconId)
+    public static Image Icon(RectTransform rt, string? iconId = null)
     {
         var img = rt.gameObject.AddComponent<Image>();
         img.raycastTarget = false;

@@ -1,0 +1,65 @@
+namespace GK2ShoppingList.Tests;
+
+// J1 load, J11 language, J13 GK2.Framework, J14 diagnostics: the plugin as the host loads it.
+public class LoadTests
+{
+    static void Cfg(string root, string text)
+    {
+        var dir = Path.Combine(root, "BepInEx", "config");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "gk2.shoppinglist.cfg"), text);
+    }
+
+    [Fact]
+    public void Load_binds_settings_migrates_old_sections_and_applies_hooks()
+    {
+        var run = HostRun.Start(new[] { "hooks" }, root => Cfg(root, "[Hotkeys]\nToggleWindow = F3\n"));
+        Assert.Contains("GK2 Shopping List 0.11.0 loaded", run.Output);
+        var cfg = run.ConfigText;
+        foreach (var section in new[] { "[1 Adding]", "[2 List window]", "[3 Town orders]", "[4 HUD panel]", "[5 Chest icons]", "[Gamepad]", "[Language]" })
+            Assert.Contains(section, cfg);
+        Assert.Contains("ToggleWindow = F3", cfg.Substring(cfg.IndexOf("[2 List window]")));
+        Assert.DoesNotContain("[Hotkeys]", cfg);
+        Assert.Contains("hook UICraftWindow.OnCraftStartPressed by gk2.shoppinglist", run.Output);
+        Assert.Contains("hook QuestData.Complete by gk2.shoppinglist", run.Output);
+    }
+
+    [Fact]
+    public void Language_setting_and_players_own_file_choose_the_texts()
+    {
+        var ru = HostRun.Start(new[] { "wheel" }, root => Cfg(root, "[Language]\nLanguage = ru\n"));
+        Assert.Contains("wheel: Shopping List/list \"Открыть список\"", ru.Output);
+
+        var own = HostRun.Start(new[] { "wheel" }, root =>
+        {
+            Cfg(root, "[Language]\nLanguage = xx\n");
+            var loc = Path.Combine(root, "BepInEx", "plugins", "GK2ShoppingList", "Localization");
+            Directory.CreateDirectory(loc);
+            File.WriteAllText(Path.Combine(loc, "xx.json"), "{ \"WheelOpen\": \"My list\" }");
+        });
+        Assert.Contains("wheel: Shopping List/list \"My list\"", own.Output);
+    }
+
+    [Fact]
+    public void Framework_registers_the_mod_and_gets_the_section_names()
+    {
+        var run = HostRun.Start();
+        Assert.Contains("Registered GK2 Shopping List 0.11.0 (gk2.shoppinglist) with 34 settings", run.Output);
+        var ru = Path.Combine(run.Root, "BepInEx", "plugins", "GK2.Framework", "Localization", "gk2.shoppinglist", "ru.json");
+        Assert.Contains("\"sections.1 Adding\"", File.ReadAllText(ru));
+
+        var alone = HostRun.Start(Array.Empty<string>(), framework: false);
+        Assert.Contains("GK2 Shopping List 0.11.0 loaded", alone.Output);
+        Assert.DoesNotContain("Registered", alone.Output);
+    }
+
+    [Fact]
+    public void Diagnostics_log_only_while_switched_on()
+    {
+        var on = HostRun.Start(new[] { "frames 2" }, root => Cfg(root, "[Diagnostics]\nEnabled = true\n"));
+        Assert.Contains("[diag Shopping List/list] shared record gk2.sydavik.settings.v1 is there", on.Output);
+        var off = HostRun.Start("frames 2");
+        Assert.DoesNotContain("[diag", off.Output);
+        Assert.Contains("[Diagnostics]", off.ConfigText);
+    }
+}
