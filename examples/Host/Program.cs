@@ -132,7 +132,7 @@ static class Host
             case "clipboard": GUIUtility.systemCopyBuffer = rest; break;
             case "pins": Pins(rest); break;
             case "hub": Hub(w[1] == "on"); break;
-            case "wheel": Wheel(w.Length > 2 ? w[2] : null); break;
+            case "wheel": Wheel(w.Length > 2 ? rest.Substring(rest.IndexOf(w[2])) : null); break;
             case "mod": Mod(w); break;
             case "screen": Screen(); return;
             case "list": List(); return;
