@@ -289,6 +289,7 @@ public static class GameSim
         _root = new GameObject("Game");
         UnityEngine.Object.DontDestroyOnLoad(_root);
         _root.AddComponent<GameLoop>();
+        _root.AddComponent<UnityEngine.EventSystems.EventSystem>();
         _canvas = new GameObject("GameCanvas", typeof(RectTransform));
         UnityEngine.Object.DontDestroyOnLoad(_canvas);
         var c = _canvas.AddComponent<Canvas>();
