@@ -66,8 +66,12 @@ static class Host
     {
         var hits = Engine.VisibleTexts().Where(t => System.Text.RegularExpressions.Regex.Replace(t.Text, "<[^>]*>", "")
             .IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-        if (hits.Count < nth) throw new Exception("no text \"" + text + "\" on screen" + (nth > 1 ? " (" + nth + ")" : ""));
-        return hits[nth - 1].GameObject;
+        if (hits.Count >= nth) return hits[nth - 1].GameObject;
+        // A button without a text (an icon button) by its object's name.
+        var named = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>()
+            .Where(b => b.gameObject.activeInHierarchy && b.name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+        if (named.Count >= nth) return named[nth - 1].gameObject;
+        throw new Exception("no text \"" + text + "\" on screen" + (nth > 1 ? " (" + nth + ")" : ""));
     }
 
     static void Run(string line)
@@ -135,6 +139,7 @@ static class Host
             case "wheel": Wheel(w.Length > 2 ? rest.Substring(rest.IndexOf(w[2])) : null); break;
             case "mod": Mod(w); break;
             case "screen": Screen(); return;
+            case "icons": Icons(); return;
             case "list": List(); return;
             case "state": foreach (var s in GameSim.State()) Console.WriteLine(s); return;
             case "hooks":
@@ -152,6 +157,17 @@ static class Host
     {
         foreach (var t in Engine.VisibleTexts()) Console.WriteLine("  " + t);
         Console.WriteLine("windows: " + string.Join(", ", GameSim.OpenWindows()));
+    }
+
+    // The pictures drawn over the world (icons over chests): icon SPRITE over WGO.
+    static void Icons()
+    {
+        foreach (var img in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>())
+        {
+            if (!img.enabled || !img.gameObject.activeInHierarchy || img.sprite == null) continue;
+            string over = GameSim.Below(Engine.ScreenCenter(img.gameObject));
+            if (over != null) Console.WriteLine("icon " + img.sprite.name + " over " + over);
+        }
     }
 
     // The tasks of the plugin's current list, read as another mod would: through its instance.

@@ -66,7 +66,7 @@ public static class GameSim
         "comm-frame_1-border", "comm-frame_bg_2", "craft_window-header_1", "craft_window-craft_plate",
         "comm-craft_item_cell", "craft_window-header_1-value_cell", "comm-btn-close_bg", "comm-btn_close-active",
         "comm-header_frame_splitter_2", "comm-content_fade_1", "selection",
-        "i_scroll_2", "i_scroll_1", "i_notebook", "default_quest_icon",
+        "i_scroll_2", "i_scroll_1", "i_notebook", "default_quest_icon", "comm-value_cell",
     };
 
     /// <summary>The text lines the stand-in writes about what the player did.</summary>
@@ -617,6 +617,17 @@ public static class GameSim
     public static List<string> OpenWindows()
         => LazyWindowsStackController.Windows.Select(w => w.GetType().Name).ToList();
 
+    /// <summary>The world object that something drawn at that screen point stands over (just above its place on screen), or null.</summary>
+    public static string Below(Vector2 screen)
+    {
+        foreach (var w in MainGame.WorldData.AllWgos)
+        {
+            var p = CameraSystem.WorldToScreenPoint(w.Position);
+            if (Math.Abs(screen.x - p.x) <= 20f && screen.y >= p.y && screen.y - p.y <= 60f) return w.UniqueId.ToString();
+        }
+        return null;
+    }
+
     // ------------------------------------------------------------------ gamepad
 
     /// <summary>pad B[+B...]: all held, the last pressed in the next frame (GameKey names).</summary>
@@ -745,6 +756,8 @@ public static class GameSim
         var site = MainGame.WorldData.AllWgos.FirstOrDefault(w => d.craftsIn.Contains(w.id));
         var zone = site != null ? site.WorldZoneData.id : MainGame.PlayerData.CurrentWorldZoneData.id;
         var pos = site != null ? site.Position : Vector3.zero;
+        // The building's construction craft ends on its site.
+        if (site != null) site.OnCraftEnd(new CraftElementBase { CraftId = "town_building_craft:" + id });
         if (site != null && d.townBuildingType == TownBuildingDef.TownBuildingType.Repair)
         {
             MainGame.WorldData.gameSceneDataList.ForEach(s => s.wgoDataList.Remove(site));

@@ -386,6 +386,19 @@ namespace LazyBearTechnology
         public string onNotInteractableEnterSound = "ui_hover_locked";
         public string LazyUIElementId;
 
+        // The pointer over the button: its enter and exit events (the locked ones while not interactable).
+        public override void OnPointerEnter(UnityEngine.EventSystems.PointerEventData e)
+        {
+            base.OnPointerEnter(e);
+            (interactable ? onEnter : onNotInteractableEnter).Invoke();
+        }
+
+        public override void OnPointerExit(UnityEngine.EventSystems.PointerEventData e)
+        {
+            base.OnPointerExit(e);
+            (interactable ? onExit : onNotInteractableExit).Invoke();
+        }
+
         public void SetCallbacksIntoGamepadNavigationItem()
         {
             var nav = GetComponent<GamepadNavigationItem>();
