@@ -42,4 +42,23 @@ public sealed class HostRun
     }
 
     public static HostRun Start(params string[] commands) => Start(commands, null);
+
+    // What the Nth run of a command printed, up to the next command.
+    public string After(string command, int nth = 1)
+    {
+        string head = "> " + command + "\n";
+        int at = -1;
+        for (int i = 0; i < nth; i++) at = Output.IndexOf(head, at + 1, StringComparison.Ordinal);
+        Assert.True(at >= 0, "no \"" + command + "\" " + nth);
+        int start = at + head.Length, end = Output.IndexOf("\n> ", start - 1, StringComparison.Ordinal);
+        return end < 0 ? Output.Substring(start) : Output.Substring(start, Math.Max(0, end - start));
+    }
+
+    // Lays the mod's .cfg as the player left it, before the host starts.
+    public static void Cfg(string root, string text)
+    {
+        var dir = Path.Combine(root, "BepInEx", "config");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "gk2.shoppinglist.cfg"), text);
+    }
 }

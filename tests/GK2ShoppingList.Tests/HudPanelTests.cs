@@ -3,10 +3,6 @@ namespace GK2ShoppingList.Tests;
 // J5 the panel on the game's screen: played from the host.
 public class HudPanelTests
 {
-    // What the Nth `screen` printed.
-    static string Screen(string output, int nth)
-        => string.Join("\n", output.Split("> screen\n")[nth].Split('\n').TakeWhile(l => !l.StartsWith("> ")));
-
     [Fact]
     public void Panel_shows_the_needs_folds_moves_and_hides()
     {
@@ -22,14 +18,9 @@ public class HudPanelTests
             "drag Tasks -100 -50",
             "open pause", "screen", "close",
             "hud battle", "screen", "hud on",
-        }, root =>
-        {
-            Directory.CreateDirectory(Path.Combine(root, "BepInEx", "config"));
-            File.WriteAllText(Path.Combine(root, "BepInEx", "config", "gk2.shoppinglist.cfg"), "[4 HUD panel]\nMaxRows = 4\n");
-        });
-        var o = run.Output;
+        }, root => HostRun.Cfg(root, "[4 HUD panel]\nMaxRows = 4\n"));
         // By task: Fence (plank 0/2, nails 0/4), then Make a table: four rows, its two needs below.
-        var shown = Screen(o, 1);
+        var shown = run.After("screen", 1);
         Assert.Contains("Tasks", shown);
         Assert.Contains("0/2", shown);
         Assert.Contains("0/4", shown);
@@ -37,12 +28,12 @@ public class HudPanelTests
         Assert.Contains("…and 2", shown);
         Assert.Contains("Added: Make a table ×1", shown);
         // Shift+F2 folds it to its header, and again unfolds it.
-        Assert.Contains("Tasks", Screen(o, 2));
-        Assert.DoesNotContain("0/2", Screen(o, 2));
-        Assert.Contains("0/2", Screen(o, 3));
+        Assert.Contains("Tasks", run.After("screen", 2));
+        Assert.DoesNotContain("0/2", run.After("screen", 2));
+        Assert.Contains("0/2", run.After("screen", 3));
         // The pause menu and a fight hide it.
-        Assert.DoesNotContain("0/2", Screen(o, 4));
-        Assert.DoesNotContain("0/2", Screen(o, 5));
+        Assert.DoesNotContain("0/2", run.After("screen", 4));
+        Assert.DoesNotContain("0/2", run.After("screen", 5));
         // Dragged 100 left and 50 down from 6 and 36.
         Assert.Contains("OffsetRight = 106", run.ConfigText);
         Assert.Contains("OffsetTop = 86", run.ConfigText);

@@ -13,10 +13,6 @@ public class ListLifeTests
         File.WriteAllText(Path.Combine(Lists(root), name), json);
     }
 
-    // What the Nth `list` printed.
-    static string Listed(string output, int nth)
-        => string.Join("\n", output.Split("> list\n")[nth].Split('\n').TakeWhile(l => !l.StartsWith("> ")));
-
     [Fact]
     public void Game_events_take_their_tasks_off_the_list()
     {
@@ -52,7 +48,7 @@ public class ListLifeTests
         Assert.Contains("Quest closed: q_well", o);
         Assert.Contains("Answer given: ans_pay", o);
         Assert.Contains("Item task done: herb x3 is in the backpack", o);
-        Assert.Equal("", Listed(o, 1).Trim());
+        Assert.Equal("", run.After("list", 1).Trim());
         Assert.Contains("\"Tasks\": []", File.ReadAllText(Path.Combine(Lists(run.Root), "slot1.json")));
     }
 
@@ -72,10 +68,10 @@ public class ListLifeTests
         var o = run.Output;
         // The damaged main file falls back to its .bak.
         Assert.Contains("the list came from " + Path.Combine(Lists(run.Root), "slot1.json.bak"), o);
-        Assert.Equal("task craft:craft_table x2 ()", Listed(o, 1).Trim());
-        Assert.Equal("task build:fence x1 ()", Listed(o, 2).Trim());
+        Assert.Equal("task craft:craft_table x2 ()", run.After("list", 1).Trim());
+        Assert.Equal("task build:fence x1 ()", run.After("list", 2).Trim());
         // A new game starts empty, in a file of its own slot.
-        Assert.Equal("", Listed(o, 3).Trim());
+        Assert.Equal("", run.After("list", 3).Trim());
         Assert.Contains("\"Tasks\": []", File.ReadAllText(Path.Combine(Lists(run.Root), "slot3.json")));
         // The deleted slot's list is gone.
         Assert.False(File.Exists(Path.Combine(Lists(run.Root), "slot2.json")));
@@ -93,9 +89,9 @@ public class ListLifeTests
             "pins herb:3", "wait 1", "wheel", "wheel open Shopping List/list", "screen");
         var o = run.Output;
         Assert.Contains("AddLayout: True", o);
-        Assert.Matches(@"task layout:\w{8} x1 \(stone x3\)", Listed(o, 1));
+        Assert.Matches(@"task layout:\w{8} x1 \(stone x3\)", run.After("list", 1));
         Assert.Contains("LayoutPasted: True", o);
-        Assert.Equal("task order:baker@plank x4 (plank x1)", Listed(o, 2).Trim());
+        Assert.Equal("task order:baker@plank x4 (plank x1)", run.After("list", 2).Trim());
         Assert.Contains("HasTownOrder: True", o);
         // The wheel entry opens the list window, which shows the Almanac pin.
         Assert.Contains("wheel: Shopping List/list \"Open the list\"", o);

@@ -3,17 +3,10 @@ namespace GK2ShoppingList.Tests;
 // J1 load, J11 language, J13 GK2.Framework, J14 diagnostics: the plugin as the host loads it.
 public class LoadTests
 {
-    static void Cfg(string root, string text)
-    {
-        var dir = Path.Combine(root, "BepInEx", "config");
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "gk2.shoppinglist.cfg"), text);
-    }
-
     [Fact]
     public void Load_binds_settings_migrates_old_sections_and_applies_hooks()
     {
-        var run = HostRun.Start(new[] { "hooks" }, root => Cfg(root, "[Hotkeys]\nToggleWindow = F3\n"));
+        var run = HostRun.Start(new[] { "hooks" }, root => HostRun.Cfg(root, "[Hotkeys]\nToggleWindow = F3\n"));
         Assert.Contains("GK2 Shopping List 0.11.0 loaded", run.Output);
         var cfg = run.ConfigText;
         foreach (var section in new[] { "[1 Adding]", "[2 List window]", "[3 Town orders]", "[4 HUD panel]", "[5 Chest icons]", "[Gamepad]", "[Language]" })
@@ -27,12 +20,12 @@ public class LoadTests
     [Fact]
     public void Language_setting_and_players_own_file_choose_the_texts()
     {
-        var ru = HostRun.Start(new[] { "wheel" }, root => Cfg(root, "[Language]\nLanguage = ru\n"));
+        var ru = HostRun.Start(new[] { "wheel" }, root => HostRun.Cfg(root, "[Language]\nLanguage = ru\n"));
         Assert.Contains("wheel: Shopping List/list \"Открыть список\"", ru.Output);
 
         var own = HostRun.Start(new[] { "wheel" }, root =>
         {
-            Cfg(root, "[Language]\nLanguage = xx\n");
+            HostRun.Cfg(root, "[Language]\nLanguage = xx\n");
             var loc = Path.Combine(root, "BepInEx", "plugins", "GK2ShoppingList", "Localization");
             Directory.CreateDirectory(loc);
             File.WriteAllText(Path.Combine(loc, "xx.json"), "{ \"WheelOpen\": \"My list\" }");
@@ -56,7 +49,7 @@ public class LoadTests
     [Fact]
     public void Diagnostics_log_only_while_switched_on()
     {
-        var on = HostRun.Start(new[] { "frames 2" }, root => Cfg(root, "[Diagnostics]\nEnabled = true\n"));
+        var on = HostRun.Start(new[] { "frames 2" }, root => HostRun.Cfg(root, "[Diagnostics]\nEnabled = true\n"));
         Assert.Contains("[diag Shopping List/list] shared record gk2.sydavik.settings.v1 is there", on.Output);
         var off = HostRun.Start("frames 2");
         Assert.DoesNotContain("[diag", off.Output);

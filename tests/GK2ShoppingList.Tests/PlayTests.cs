@@ -3,23 +3,6 @@ namespace GK2ShoppingList.Tests;
 // J2 add under the cursor, J3 gamepad, J6 chest icons, J7 take from a chest: played from the host.
 public class PlayTests
 {
-    static void Cfg(string root, string text)
-    {
-        var dir = Path.Combine(root, "BepInEx", "config");
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "gk2.shoppinglist.cfg"), text);
-    }
-
-    // What the Nth command's printout holds, up to the next command.
-    static string After(string output, string command, int nth = 1)
-    {
-        int at = -1;
-        for (int i = 0; i < nth; i++) at = output.IndexOf("> " + command + "\n", at + 1, StringComparison.Ordinal);
-        Assert.True(at >= 0, "no \"" + command + "\" " + nth);
-        int end = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-        return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
-    }
-
     static readonly string[] AddTable =
         { "hold LeftControl", "hover craft craft_table", "mouse right", "release LeftControl", "unhover", "close" };
 
@@ -33,10 +16,10 @@ public class PlayTests
             "hover quest q_talk", "mouse right", "screen", "release LeftControl", "list");
         var o = run.Output;
 
-        Assert.Contains("Added: Make a table ×1", After(o, "screen"));
+        Assert.Contains("Added: Make a table ×1", run.After("screen"));
         Assert.Contains("Added build:fence -> x1 (top)", o);
-        Assert.Contains("this quest asks for no items", After(o, "screen", 2));
-        var tasks = After(o, "list").Split('\n').Where(l => l.StartsWith("task ")).ToArray();
+        Assert.Contains("this quest asks for no items", run.After("screen", 2));
+        var tasks = run.After("list").Split('\n').Where(l => l.StartsWith("task ")).ToArray();
         Assert.Equal(new[]
         {
             "task build:fence x1 (plank x2, nails x4)",
@@ -58,17 +41,17 @@ public class PlayTests
             "open chest chest_home", "pad LeftTrigger+Select", "close",
             "pad LeftTrigger+RightStick", "wait 5", "pad LeftTrigger+RightStick", "list",
             "pad LeftTrigger+RightStick", "list",
-        }, root => Cfg(root, "[Gamepad]\nTakeKey = LeftTrigger+Select\n"));
+        }, root => HostRun.Cfg(root, "[Gamepad]\nTakeKey = LeftTrigger+Select\n"));
         var o = run.Output;
 
-        Assert.Contains("windows: ListWindowHost", After(o, "screen"));
-        Assert.Contains("task craft:craft_table x1", After(o, "list"));
+        Assert.Contains("windows: ListWindowHost", run.After("screen"));
+        Assert.Contains("task craft:craft_table x1", run.After("list"));
         // Collapsed once; with a wheel hub there the L3 chord does nothing.
         Assert.Contains("Collapsed = true", run.ConfigText);
         Assert.Contains("took 2 Plank, 2 Nails", o);
         // A second press after 4 s only asks again; one within 4 s clears.
-        Assert.Contains("task craft:craft_table", After(o, "list", 2));
-        Assert.DoesNotContain("task ", After(o, "list", 3));
+        Assert.Contains("task craft:craft_table", run.After("list", 2));
+        Assert.DoesNotContain("task ", run.After("list", 3));
         Assert.Single(o.Split('\n'), l => l.Contains("Clear all (pad): 1 task(s) removed"));
     }
 
@@ -76,15 +59,14 @@ public class PlayTests
     public void Chest_icons_show_over_near_chests_holding_what_is_needed()
     {
         var run = HostRun.Start(AddTable.Concat(new[] { "icons", "open chest chest_home", "key X", "close", "icons" }),
-            root => Cfg(root, "[5 Chest icons]\nRange = 4\n"));
-        var o = run.Output;
+            root => HostRun.Cfg(root, "[5 Chest icons]\nRange = 4\n"));
 
         // chest_home (3.6 away) holds planks; chest_shed holds nails but stands 4.1 away.
-        var first = After(o, "icons");
+        var first = run.After("icons");
         Assert.Contains("icon i_plank over chest_home", first);
         Assert.DoesNotContain("over chest_shed", first);
         // Its planks taken, chest_home holds nothing the list needs.
-        Assert.DoesNotContain("icon ", After(o, "icons", 2));
+        Assert.DoesNotContain("icon ", run.After("icons", 2));
     }
 
     [Fact]
@@ -94,15 +76,14 @@ public class PlayTests
         {
             "open chest chest_home", "click SLTakeButton", "state",
             "give salve 20", "give essence 10", "give table 1", "pins stone:4,water:2", "wait 1", "key X", "screen",
-        }), root => Cfg(root, "[5 Chest icons]\nTakeForPins = true\n"));
-        var o = run.Output;
+        }), root => HostRun.Cfg(root, "[5 Chest icons]\nTakeForPins = true\n"));
 
         // The button: the 2 planks there (3 missing) and 2 of the 10 nails.
-        var state = After(o, "state");
+        var state = run.After("state");
         Assert.Contains("Plank 2, Nails 2", state);
         Assert.Contains("tooltip: Take what the list needs [X]", state);
         // The key, for the pins: 2 stone stack on the carried ones; the water finds no free slot.
-        var screen = After(o, "screen");
+        var screen = run.After("screen");
         Assert.Contains("Nails 8, Stone 1, Small bag 1 [Water 2]", screen);
         Assert.Contains("took 2 Stone (the backpack is full)", screen);
     }

@@ -5,16 +5,6 @@ namespace GK2ShoppingList.Tests;
 // J12 the shared settings window: played from the host as a player would.
 public class SettingsWindowTests
 {
-    // The printout of the Nth screen command, up to the next command.
-    static string Screen(string output, int nth)
-    {
-        int at = -1;
-        for (int i = 0; i < nth; i++) at = output.IndexOf("> screen\n", at + 1, StringComparison.Ordinal);
-        Assert.True(at >= 0, "no screen " + nth);
-        int end = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
-        return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
-    }
-
     // A value of the .cfg under its section.
     static string Cfg(string cfg, string section, string key)
     {
@@ -39,7 +29,7 @@ public class SettingsWindowTests
             "open pause", "screen", "click mods", "click Other mods", "screen", "key Escape", "screen");
 
         Assert.DoesNotContain("\n! ", run.Output);
-        var first = Screen(run.Output, 1);
+        var first = run.After("screen", 1);
         Assert.Contains("Mod settings", first);
         Assert.Contains("Shopping List", first);
         Assert.Contains("Open the list", first);
@@ -51,18 +41,18 @@ public class SettingsWindowTests
         Assert.Equal("F8", Cfg(cfg, "2 List window", "ToggleWindow"));
         Assert.Equal("F7", Cfg(cfg, "3 Town orders", "AddAllOrders"));
 
-        var marked = Screen(run.Output, 2);
+        var marked = run.After("screen", 2);
         Assert.Contains("This key is also used by This window: Window key", marked);
         Assert.Matches(@"Rows on the panel\s+-\s+9\s", marked);
         Assert.Equal("8", Cfg(cfg, "4 HUD panel", "MaxRows"));
 
-        Assert.DoesNotContain("Mod settings", Screen(run.Output, 3));
-        Assert.Contains(" mods", Screen(run.Output, 4));
-        var others = Screen(run.Output, 5);
+        Assert.DoesNotContain("Mod settings", run.After("screen", 3));
+        Assert.Contains(" mods", run.After("screen", 4));
+        var others = run.After("screen", 5);
         Assert.Contains("Mod settings", others);
         Assert.Contains("Get it on Nexus", others);
         Assert.Contains("installed", others);
         // Back from a window opened in the pause menu goes back to the menu.
-        Assert.Contains("windows: UIGamePauseWindow", Screen(run.Output, 6));
+        Assert.Contains("windows: UIGamePauseWindow", run.After("screen", 6));
     }
 }
