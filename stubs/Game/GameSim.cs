@@ -309,6 +309,8 @@ public static class GameSim
         foreach (var d in b.craftDefs) Widget<LinkedEntityWidget, LinkedEntityWidgetData>(links, d.id, new LinkedEntityWidgetData { CraftDef = d });
         foreach (var d in b.buildingDefs) Widget<LinkedEntityWidget, LinkedEntityWidgetData>(links, d.id, new LinkedEntityWidgetData { BuildingDef = d });
         foreach (var d in b.townBuildingDefs) Widget<LinkedEntityWidget, LinkedEntityWidgetData>(links, d.id, new LinkedEntityWidgetData { TownBuildingDef = d });
+        // The tracker shows a link once its quest is tracked: here, once the pointer goes to it.
+        for (int i = 0; i < links.childCount; i++) links.GetChild(i).gameObject.SetActive(false);
 
         var craft = Window<UICraftWindow>();
         foreach (var d in b.craftDefs) Widget<UICraftWidget, UIBaseCraftWidgetData>(craft.transform, d.id, new UIBaseCraftWidgetData { CraftDefinition = d });
@@ -467,7 +469,11 @@ public static class GameSim
                     return Find<UIMultiAnswerOption>(win.transform, x => x.visualData.id == id);
                 }
             case "linked":
-                return Find<LinkedEntityWidget>(_hud.transform, x => x.name == id);
+                {
+                    var link = Find<LinkedEntityWidget>(_hud.transform, x => x.name == id);
+                    if (link != null) link.gameObject.SetActive(true);
+                    return link;
+                }
         }
         return null;
     }
