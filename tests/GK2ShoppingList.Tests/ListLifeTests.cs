@@ -83,12 +83,15 @@ public class ListLifeTests
         string layout = "GK2BP1:" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
             """{"v":1,"n":"Belt","p":[{"i":"conveyor_cell"},{"i":"conveyor_cell"},{"i":"conveyor_cell"}]}"""));
         var run = HostRun.Start(
-            "mod AddLayout " + layout, "list",
-            "mod LayoutPasted " + layout + " 3 3",
+            "mod AddLayout GK2BP1:bm90IGpzb24=", "mod AddLayout " + layout, "list",
+            "mod LayoutPasted " + layout + " 2 3", "mod LayoutPasted " + layout + " 3 3",
             "mod AddTownOrder baker plank", "mod HasTownOrder baker plank", "list",
             "pins herb:3", "wait 1", "wheel", "wheel open Shopping List/list", "screen");
         var o = run.Output;
+        // A text that is no layout is refused; a paste of part of the pieces leaves the task.
+        Assert.Contains("AddLayout: False", o);
         Assert.Contains("AddLayout: True", o);
+        Assert.Contains("LayoutPasted: False", o);
         Assert.Matches(@"task layout:\w{8} x1 \(stone x3\)", run.After("list", 1));
         Assert.Contains("LayoutPasted: True", o);
         Assert.Equal("task order:baker@plank x4 (plank x1)", run.After("list", 2).Trim());

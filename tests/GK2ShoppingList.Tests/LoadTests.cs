@@ -6,12 +6,15 @@ public class LoadTests
     [Fact]
     public void Load_binds_settings_migrates_old_sections_and_applies_hooks()
     {
-        var run = HostRun.Start(new[] { "hooks" }, root => HostRun.Cfg(root, "[Hotkeys]\nToggleWindow = F3\n"));
+        var run = HostRun.Start(new[] { "hooks" }, root => HostRun.Cfg(root,
+            "[Hotkeys]\nToggleWindow = F3\nToggleHud = F4\n[4 HUD panel]\nToggleHud = F6\n"));
         Assert.Contains("GK2 Shopping List 0.11.0 loaded", run.Output);
         var cfg = run.ConfigText;
         foreach (var section in new[] { "[1 Adding]", "[2 List window]", "[3 Town orders]", "[4 HUD panel]", "[5 Chest icons]", "[Gamepad]", "[Language]" })
             Assert.Contains(section, cfg);
         Assert.Contains("ToggleWindow = F3", cfg.Substring(cfg.IndexOf("[2 List window]")));
+        // A value already under the new section wins over the old one.
+        Assert.Contains("ToggleHud = F6", cfg.Substring(cfg.IndexOf("[4 HUD panel]")));
         Assert.DoesNotContain("[Hotkeys]", cfg);
         Assert.Contains("hook UICraftWindow.OnCraftStartPressed by gk2.shoppinglist", run.Output);
         Assert.Contains("hook QuestData.Complete by gk2.shoppinglist", run.Output);
@@ -25,7 +28,8 @@ public class LoadTests
 
         var own = HostRun.Start(new[] { "wheel" }, root =>
         {
-            HostRun.Cfg(root, "[Language]\nLanguage = xx\n");
+            // A regional code falls back to the file of its language.
+            HostRun.Cfg(root, "[Language]\nLanguage = xx-yy\n");
             var loc = Path.Combine(root, "BepInEx", "plugins", "GK2ShoppingList", "Localization");
             Directory.CreateDirectory(loc);
             File.WriteAllText(Path.Combine(loc, "xx.json"), "{ \"WheelOpen\": \"My list\" }");
