@@ -93,7 +93,7 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        string m_Text = "";
+        string m_Text = "", m_Original = "";
         int m_Caret;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
@@ -122,7 +122,7 @@ namespace TMPro
         {
             if (!IsActive() || !IsInteractable()) return;
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject) EventSystem.current.SetSelectedGameObject(gameObject);
-            if (!isFocused) { isFocused = true; m_Caret = m_Text.Length; onSelect.Invoke(m_Text); }
+            if (!isFocused) { isFocused = true; m_Caret = m_Text.Length; m_Original = m_Text; onSelect.Invoke(m_Text); }
         }
         public void DeactivateInputField()
         {
@@ -135,14 +135,22 @@ namespace TMPro
         public void OnPointerClick(PointerEventData e) { if (e.button == PointerEventData.InputButton.Left) ActivateInputField(); }
         protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
 
-        // '\b' deletes, '\n' submits a single-line field, '\u001b' ends the edit.
+        // A focused field takes Return (submit) and Escape (end the edit) from the keyboard.
+        void Update()
+        {
+            if (!isFocused) return;
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) TypeChars("\n");
+            else if (Input.GetKeyDown(KeyCode.Escape)) TypeChars("\u001b");
+        }
+
+        // '\b' deletes, '\n' submits a single-line field, '\u001b' puts the text from before the edit back and ends it.
         internal void TypeChars(string chars)
         {
             if (!isFocused) return;
             foreach (char c in chars)
             {
                 if (c == '\b') { if (m_Caret > 0) { int p = m_Caret - 1; SetText(m_Text.Remove(p, 1), true); m_Caret = p; } }
-                else if (c == '\u001b') DeactivateInputField();
+                else if (c == '\u001b') { SetText(m_Original, true); DeactivateInputField(); }
                 else if (c == '\n' && lineType != LineType.MultiLineNewline)
                 {
                     onSubmit.Invoke(m_Text); DeactivateInputField();
