@@ -30,7 +30,7 @@ namespace UnityEngine
         public static event Action quitting;
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "UnityStandIn", "persistent");
         public static bool isPlaying { get; internal set; } = true;
-        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.WindowsPlayer;
+        public static RuntimePlatform platform { get; internal set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static void OpenURL(string url) => Engine.s_OpenedUrls.Add(url);
         public static void Quit() => Engine.Quit();
         internal static void RaiseQuit() { isPlaying = false; quitting?.Invoke(); }
