@@ -49,7 +49,7 @@ namespace GK2ShoppingList
             public string Context = "";
         }
 
-        private static bool IsModifier(KeyCode k)
+        internal static bool IsModifier(KeyCode k)
             => k == KeyCode.LeftShift || k == KeyCode.RightShift || k == KeyCode.LeftControl || k == KeyCode.RightControl
             || k == KeyCode.LeftAlt || k == KeyCode.RightAlt || k == KeyCode.LeftCommand || k == KeyCode.RightCommand;
 

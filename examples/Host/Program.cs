@@ -64,9 +64,8 @@ static class Host
 
     static GameObject Text(string text, int nth)
     {
-        var hits = Engine.VisibleTexts().Where(t => System.Text.RegularExpressions.Regex.Replace(t.Text, "<[^>]*>", "")
-            .IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-        if (hits.Count >= nth) return hits[nth - 1].GameObject;
+        var hit = Engine.FindText(text, nth);
+        if (hit != null) return hit;
         // A button without a text (an icon button) by its object's name.
         var named = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>()
             .Where(b => b.gameObject.activeInHierarchy && b.name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();

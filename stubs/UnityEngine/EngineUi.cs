@@ -51,11 +51,11 @@ namespace UnityEngine
             foreach (var ch in t.m_Children.ToArray()) Walk(ch, canvas, canvas != null ? depth + 1 : 0, alpha, l);
         }
 
-        /// <summary>The first visible text's GameObject whose text (rich-text tags removed) contains TEXT, ignoring case.</summary>
-        public static GameObject FindText(string text)
+        /// <summary>The Nth visible text's GameObject whose text (rich-text tags removed) contains TEXT, ignoring case.</summary>
+        public static GameObject FindText(string text, int nth = 1)
         {
             foreach (var t in VisibleTexts())
-                if (TMPro.TextMeasure.Plain(t.Text, true).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) return t.GameObject;
+                if (TMPro.TextMeasure.Plain(t.Text, true).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 && --nth == 0) return t.GameObject;
             return null;
         }
 
