@@ -162,9 +162,6 @@ namespace GK2ShoppingList
                     if (n.Id == itemId && !n.IsGroup) need += n.Count * t.Count;
             // Example: need 10, backpack 2, boxes 5, planned 0 gives short 3.
             int have = GameApi.BackpackCount(itemId, false), short_ = need - have - GameApi.StorageCount(itemId, false) - Planned(list, itemId);
-            // If the boxes would cover the need, the boxes are ignored, presumably to keep
-            // crafting when stock is only in storage; need 10, backpack 2, boxes 20 gives 8.
-            if (short_ <= 0) short_ = need - have - Planned(list, itemId);   // counted again without the boxes
             if (short_ <= 0) return 0;
 
             craft = w.Craft;

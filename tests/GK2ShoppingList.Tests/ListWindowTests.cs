@@ -18,7 +18,7 @@ public class ListWindowTests
             "hold LeftControl", "hover craft craft_table", "mouse right", "hover town repair_well", "mouse right",
             "release LeftControl", "close",
             "key F2", "screen",
-            "click + 1", "list", "click - 1", "click + 4", "list",
+            "click + 1", "list", "click + 1", "click + 1", "click - 1", "click + 4", "list",
             "click Where", "screen", "rclick Where",
             "clipboard GK2BP1:eyJ2IjoxLCJuIjoiQmVsdCIsInAiOlt7ImkiOiJjb252ZXlvcl9jZWxsIn0seyJpIjoiY29udmV5b3JfY2VsbCJ9XX0=",
             "click Layout from clipboard", "click × 1", "list",
@@ -33,12 +33,13 @@ public class ListWindowTests
         Assert.Contains("0/5", total);                  // plank: 3 for the table + 2 for the well, none carried
         Assert.Contains("+2 here, +6 Village", total);
         Assert.Contains("2/4", total);                  // stone: 2 in the backpack
+        Assert.DoesNotMatch(@"0/5\n *\+\n", total);     // the chests' 8 planks cover the 5: no craft offered
 
         Assert.Contains("task craft:craft_table x2", run.After("list"));
-        // The "+" of the plank (craftable) puts its craft before the table, - took the table back to 1.
+        // At 3 tables the chests fall 3 planks short: the plank's "+" puts 3 crafts before the table.
         var sub = run.After("list", 2);
-        Assert.Contains("task craft:craft_plank x5", sub);
-        Assert.Contains("task craft:craft_table x1", sub);
+        Assert.Contains("task craft:craft_plank x3", sub);
+        Assert.Contains("task craft:craft_table x3", sub);
         Assert.True(sub.IndexOf("craft_plank") < sub.IndexOf("craft_table"));
 
         // Where: Village shows only the well's needs.
