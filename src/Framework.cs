@@ -19,7 +19,7 @@ namespace GK2ShoppingList
         /// Also the id the dependency below names, so this constant and the framework's own GUID
         /// have to stay equal.
         /// </summary>
-        public const string FrameworkGuid = "example.gk2.framework";
+        public const string FrameworkGuid = "ru.garsatro.gk2.framework";
 
         public static void TryRegister(BaseUnityPlugin plugin)
         {

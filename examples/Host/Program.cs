@@ -22,9 +22,9 @@ static class Host
         Engine.PersistentDataPath = Path.Combine(root, "persistent");
         Directory.CreateDirectory(Engine.PersistentDataPath);
         Say(GameSim.Load());
-        var plugins = new List<Assembly>();
+        // The mod comes first: only its dependency on GK2.Framework may load the framework before it.
+        var plugins = new List<Assembly> { Lay("PluginDll", "GK2ShoppingList") };
         if (withFramework) plugins.Add(_framework = Lay("FrameworkDll", "GK2.Framework"));
-        plugins.Add(Lay("PluginDll", "GK2ShoppingList"));
         SetFrameworkLanguage("en");
         Chainloader.LoadPlugins(plugins.ToArray());
         Engine.Frames(2);

@@ -9,7 +9,7 @@ namespace GK2.Framework;
 public sealed class FrameworkPlugin : BaseUnityPlugin
 {
     /// <summary>The GUID the mod's Framework.FrameworkGuid names.</summary>
-    public const string Guid = "example.gk2.framework";
+    public const string Guid = "ru.garsatro.gk2.framework";
 
     public static FrameworkPlugin Instance { get; private set; }
     internal static ManualLogSource Log { get; private set; } = new ManualLogSource("GK2 Mod Framework");
