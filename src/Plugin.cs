@@ -1110,7 +1110,7 @@ namespace GK2ShoppingList
             // toast. Otherwise it goes to a floating notice at the mouse, or to the notice's own
             // place when using a pad.
             if (_hudShown || _notice == null) { _hud?.Toast(text); return; }
-            _notice.Show(text, iconId, Pad.Active ? (Vector2?)null : (Vector2?)(Vector2)Input.mousePosition);
+            _notice.Show(text, iconId, Pad.Active ? (Vector2?)null : (Vector2)Input.mousePosition);
         }
 
         internal bool HasTask(string kind, string id)
