@@ -1044,17 +1044,17 @@ namespace GK2ShoppingList
             if (direct == null) return Pretty(questId);
             if (!varies) return direct;
 
-            string[] namesake = null;
+            string[] itemNames = null;
             try
             {
                 // Example: "Deliver goods (Plank, Stone)". Duplicate and empty item names are left
                 // out.
-                namesake = QuestNeeds(def).Select(n => ItemName(n.Id, false)).Distinct()
+                itemNames = QuestNeeds(def).Select(n => ItemName(n.Id, false)).Distinct()
                     .Where(s => !string.IsNullOrEmpty(s)).ToArray();
             }
             catch { }
-            if (namesake == null || namesake.Length == 0) return direct;
-            return direct + " (" + string.Join(", ", namesake) + ")";
+            if (itemNames == null || itemNames.Length == 0) return direct;
+            return direct + " (" + string.Join(", ", itemNames) + ")";
         }
 
         // The quest's own text, or its "quest_open_" text when that is missing.
@@ -1257,10 +1257,9 @@ namespace GK2ShoppingList
         private static string CraftName(string craftId)
         {
             // 1) an explicit entry wins
-            var key = craftId;
             // Lookups run in order, and the first one that is not raw wins.
-            var raw = L(key);
-            if (!IsRaw(raw, key)) return raw;
+            var raw = L(craftId);
+            if (!IsRaw(raw, craftId)) return raw;
 
             int colon = craftId.IndexOf(':');
             if (colon >= 0)

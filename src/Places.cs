@@ -92,10 +92,10 @@ namespace GK2ShoppingList
         {
             if (t == null) { return None; }
             Scan();
-            HashSet<string> done;
+            HashSet<string> cached;
             // Cached per task key until the next scan or Reset. The returned set is the cached
             // instance, so callers should not change it.
-            if (_taskZones.TryGetValue(t.Key, out done)) { return done; }
+            if (_taskZones.TryGetValue(t.Key, out cached)) { return cached; }
             var zones = new HashSet<string>();
             try
             {

@@ -161,12 +161,12 @@ namespace GK2ShoppingList
                 foreach (Need n in t.Needs)
                     if (n.Id == itemId && !n.IsGroup) need += n.Count * t.Count;
             // Example: need 10, backpack 2, boxes 5, planned 0 gives short 3.
-            int have = GameApi.BackpackCount(itemId, false), short_ = need - have - GameApi.StorageCount(itemId, false) - Planned(list, itemId);
-            if (short_ <= 0) return 0;
+            int have = GameApi.BackpackCount(itemId, false), shortfall = need - have - GameApi.StorageCount(itemId, false) - Planned(list, itemId);
+            if (shortfall <= 0) return 0;
 
             craft = w.Craft;
             // Ceiling division: 8 short with a yield of 3 gives 3 crafts.
-            return (short_ + w.Yield - 1) / w.Yield;         // rounded up to whole crafts
+            return (shortfall + w.Yield - 1) / w.Yield;       // rounded up to whole crafts
         }
 
         /// Put enough crafts of the best recipe for 'itemId' into the list, in front of 'before',
