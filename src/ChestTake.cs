@@ -232,16 +232,16 @@ namespace GK2ShoppingList
 
             // mirror the pictures inside the copy, or the copy itself if it has none
             bool mirrored = false;
-            foreach (Image di in go.GetComponentsInChildren<Image>(true))
+            foreach (Image img in go.GetComponentsInChildren<Image>(true))
             {
-                if (di.gameObject == go)
+                if (img.gameObject == go)
                 {
                     // Mirroring the button's own object would also flip its rect, so only the
                     // child pictures are turned.
                     continue; // the button's own rect stays; the pictures are mirrored
                 }
-                Vector3 s = di.rectTransform.localScale;
-                di.rectTransform.localScale = new Vector3(-s.x, s.y, s.z);
+                Vector3 s = img.rectTransform.localScale;
+                img.rectTransform.localScale = new Vector3(-s.x, s.y, s.z);
                 mirrored = true;
             }
             if (!mirrored)
@@ -312,10 +312,10 @@ namespace GK2ShoppingList
             {
                 r.Add(data.Chest.Inventory);
             }
-            MultiInventoryWidgetData ix = data.SecondMultiInventoryData;
-            if (ix != null && ix.inventoriesData != null)
+            MultiInventoryWidgetData second = data.SecondMultiInventoryData;
+            if (second != null && second.inventoriesData != null)
             {
-                foreach (InventoryWidgetDataBase x in ix.inventoriesData)
+                foreach (InventoryWidgetDataBase x in second.inventoriesData)
                 {
                     // The bag is left out so items are never taken from the backpack into itself;
                     // an inventory already listed is not added twice.
