@@ -35,10 +35,7 @@ namespace GK2ShoppingList
                 // After the first read, this returns the cached column, so FileLang and the loop
                 // below run only once.
                 if (_idx != -2) return _idx;
-                string lang = null;
-                {
-                    lang = FileLang();
-                }
+                string lang = FileLang();
                 // A null code counts as "en". Lower-casing lets "DE" or "Zh_CN" match the
                 // lower-case prefixes in Langs.
                 lang = (lang ?? "en").ToLowerInvariant();

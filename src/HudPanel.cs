@@ -44,7 +44,7 @@ namespace GK2ShoppingList
         private float _refreshAt, _toastUntil = -10f;
         /// <summary>The first row shown, the number of rows in all and how many show at once.</summary>
         private int _first, _rowCount, _maxRows = 1;
-        private float _content;
+        private float _contentHeight;
         /// <summary>The panel's offsets as dragged, kept unrounded between drag frames.</summary>
         private float _x = -1f, _y = -1f;
 
@@ -270,7 +270,7 @@ namespace GK2ShoppingList
                 y += Draw(l, y, row && bar ? BarW + 3f : 0f);
                 if (row) rowsBottom = y;
             }
-            _content = y;
+            _contentHeight = y;
 
             _bar.gameObject.SetActive(bar && rowsTop >= 0f);
             if (bar && rowsTop >= 0f)
@@ -331,7 +331,7 @@ namespace GK2ShoppingList
         /// <summary>Sizes the panel: the header, the lines unless collapsed, the toast under them.</summary>
         private void Layout(bool collapsed, bool toast)
         {
-            float h = collapsed ? Inset + HeaderH + 4f : Top + _content + 2f;
+            float h = collapsed ? Inset + HeaderH + 4f : Top + _contentHeight + 2f;
             if (toast)
             {
                 // The toast's height is its wrapped text's, at least one line.

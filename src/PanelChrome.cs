@@ -32,7 +32,7 @@ namespace GK2ShoppingList
             // coordinates as _at.
             _root.anchorMin = _root.anchorMax = Vector2.zero;
             _root.pivot = new Vector2(0.5f, 0f);
-            UiKit.Img(_root, "craft_window-craft_plate");
+            UiKit.Img(_root, UiKit.SprPlate);
             _group = _root.gameObject.AddComponent<CanvasGroup>();
             // The notice must never swallow clicks meant for what lies under it.
             _group.blocksRaycasts = false;
