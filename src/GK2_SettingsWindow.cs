@@ -33,16 +33,16 @@ namespace GK2ShoppingList
                 _cand = new Dictionary<string, object> { { "guid", mod.Guid }, { "level", Level }, { "failed", false }, { "activate", (Action)DoActivate }, { "deactivate", (Action)DoDeactivate } };
                 lock (root)
                 {
-                    var cany = root["candidates"] as List<Dictionary<string, object>>;
+                    var cands = root["candidates"] as List<Dictionary<string, object>>;
                     var mods = root["mods"] as Dictionary<string, Dictionary<string, object>>;
                     // Any older entry with the same guid is dropped first, so a mod that joins
                     // again keeps one candidate.
-                    if (cany != null) { cany.RemoveAll(c => c != null && Equals(c.ContainsKey("guid") ? c["guid"] : null, mod.Guid)); cany.Add(_cand); }
+                    if (cands != null) { cands.RemoveAll(c => c != null && Equals(c.ContainsKey("guid") ? c["guid"] : null, mod.Guid)); cands.Add(_cand); }
                     if (mods != null) lock (mods) mods[mod.Guid] = _record;
                 }
                 // The driver lives on the plugin's GameObject, so it is destroyed with it and then
                 // calls Leave.
-                _driver = ((Component)plugin).gameObject.AddComponent<SaDriver>();
+                _driver = plugin.gameObject.AddComponent<SaDriver>();
                 _driver.Owner = plugin;
                 Plugin.Log.LogInfo("Settings window: joined " + Key + " (code level " + Level + ")");
             }
@@ -60,8 +60,8 @@ namespace GK2ShoppingList
                 var root = Root(false); if (root == null) return;
                 lock (root)
                 {
-                    var cany = root["candidates"] as List<Dictionary<string, object>>;
-                    if (cany != null) cany.RemoveAll(c => c == _cand);
+                    var cands = root["candidates"] as List<Dictionary<string, object>>;
+                    if (cands != null) cands.RemoveAll(c => c == _cand);
                     var mods = root["mods"] as Dictionary<string, Dictionary<string, object>>;
                     // The record is removed only if it is still the one this copy registered.
                     if (mods != null) lock (mods) { Dictionary<string, object> r; if (mods.TryGetValue(_me.Guid, out r) && r == _record) mods.Remove(_me.Guid); }

@@ -105,10 +105,10 @@ namespace GK2ShoppingList
         private static Dictionary<string, string> Parse(string text)
         {
             var dict = new Dictionary<string, string>(StringComparer.Ordinal);
-            var L = text.Replace("\r\n", "\n").Split('\n');
-            for (int i = 0; i < L.Length; i++)
+            var lines = text.Replace("\r\n", "\n").Split('\n');
+            for (int i = 0; i < lines.Length; i++)
             {
-                var line = L[i];
+                var line = lines[i];
                 if (line.Length == 0 || char.IsWhiteSpace(line[0])) continue;
                 // Lines starting with == are dividers, never headers.
                 if (line.StartsWith("==", StringComparison.Ordinal)) continue;
@@ -122,9 +122,9 @@ namespace GK2ShoppingList
                 if (sectionKey.IndexOf('.') < 0) continue; // not a section key
                 var sb = new StringBuilder();
                 int j = i + 1;
-                for (; j < L.Length; j++)
+                for (; j < lines.Length; j++)
                 {
-                    var nx = L[j];
+                    var nx = lines[j];
                     // A section's text ends at the first empty or unindented line. Its indented
                     // lines are joined with single spaces.
                     if (nx.Length == 0 || !char.IsWhiteSpace(nx[0])) break;

@@ -72,11 +72,11 @@ namespace GK2ShoppingList
             else { w = 960f; h = 540f; }
 
             // Where the sample canvas puts its rect on the screen.
-            Vector2 o, sz;
+            Vector2 o, max;
             if (_sample.renderMode == RenderMode.ScreenSpaceOverlay || srtCam == null)
             {
                 o = Vector2.zero;
-                sz = new Vector2(Screen.width, Screen.height);
+                max = new Vector2(Screen.width, Screen.height);
             }
             else
             {
@@ -86,9 +86,9 @@ namespace GK2ShoppingList
                 // Min/Max normalise the corners, so the origin and size do not depend on which way
                 // the camera maps them.
                 o = Vector2.Min(p0, p2);
-                sz = Vector2.Max(p0, p2);
+                max = Vector2.Max(p0, p2);
             }
-            var span = sz - o;
+            var span = max - o;
             // A measurement that does not roughly cover the screen is meaningless for our top canvas: fall back
             // to the whole screen, preserving aspect.
             if (!(span.x > Screen.width * 0.5f && span.x < Screen.width * 1.05f
