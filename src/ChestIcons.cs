@@ -337,14 +337,14 @@ namespace GK2ShoppingList
                 foreach (WgoData w in sceneData.wgoDataList)
                 {
                     if (w == null || string.IsNullOrEmpty(w.id) || NotStorage.Contains(w.id)) continue;
-                    WGODef rdef = null;
-                    try { rdef = w.Definition; } catch { }
-                    if (rdef == null) continue;
+                    WGODef def = null;
+                    try { def = w.Definition; } catch { }
+                    if (def == null) continue;
 
-                    if (!rdef.OpenInMultiInventory && !IsOutputStorage(rdef)) continue;
+                    if (!def.OpenInMultiInventory && !IsOutputStorage(def)) continue;
                     // A storage that points at another wgo's inventory is skipped, so the same
                     // contents are never shown twice; if the check throws, the storage is kept.
-                    try { if (rdef.hasRefToOtherWgoInventory) continue; } catch { }
+                    try { if (def.hasRefToOtherWgoInventory) continue; } catch { }
 
                     list.Add(w);
                 }
@@ -583,15 +583,15 @@ namespace GK2ShoppingList
         /// </remarks>
         void Place(float uiScale)
         {
-            Plugin mm = Plugin.Instance;
+            Plugin p = Plugin.Instance;
             if (uiScale <= 0f) uiScale = 1f;
-            float size = Mathf.Clamp(mm.ChestIconSize.Value, 4f, 64f);
+            float size = Mathf.Clamp(p.ChestIconSize.Value, 4f, 64f);
             // One pixel of gap per sixteen pixels of icon, never under one: a size of 32 gives a
             // gap of 2, and a size of 8 still gives 1.
             float gap = Mathf.Max(1f, Mathf.Round(size / 16f));
-            int max = Mathf.Clamp(mm.ChestIconMax.Value, 1, 8);
-            int perRow = Mathf.Clamp(mm.ChestIconRow.Value, 1, 8);
-            Vector2 nudge = new Vector2(mm.ChestIconOffsetX.Value, mm.ChestIconOffsetY.Value);
+            int max = Mathf.Clamp(p.ChestIconMax.Value, 1, 8);
+            int perRow = Mathf.Clamp(p.ChestIconRow.Value, 1, 8);
+            Vector2 nudge = new Vector2(p.ChestIconOffsetX.Value, p.ChestIconOffsetY.Value);
 
             if (Time.unscaledTime >= _avoidAt)
             {
