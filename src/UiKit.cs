@@ -199,8 +199,7 @@ internal static class UiKit
                 if (m.shader == null || m.shader.name == "UI/Default") continue;
                 // A copy is taken, so setting _Color below does not alter the material of the
                 // game's own cells.
-                var copy = new Material(m) { name = "ShoppingListIconMat" };
-                _iconMaterial = copy;
+                _iconMaterial = new Material(m) { name = "ShoppingListIconMat" };
                 // la teinte de l'état normal de la cellule, sinon l'icône reste
                 // à moitié transparente
                 try
@@ -313,16 +312,16 @@ internal static class UiKit
             uv = FindStar(sp, starIcon);
             StarUv[starIcon] = uv;
         }
-        var go = Rect("Star", icon);
+        var star = Rect("Star", icon);
         // ignoreLayout keeps the star out of any layout group on the icon, so it neither moves nor
         // resizes the icon's siblings.
-        go.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+        star.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
         // Anchored and pivoted at the top-right corner, then pushed outward by 10% of its size so
         // the star overlaps the icon corner.
-        go.anchorMin = go.anchorMax = go.pivot = Vector2.one;
-        go.anchoredPosition = new Vector2(size * 0.1f, size * 0.1f); // le cercle couvre le coin
-        go.sizeDelta = new Vector2(size, size);
-        var raw = go.gameObject.AddComponent<RawImage>();
+        star.anchorMin = star.anchorMax = star.pivot = Vector2.one;
+        star.anchoredPosition = new Vector2(size * 0.1f, size * 0.1f); // le cercle couvre le coin
+        star.sizeDelta = new Vector2(size, size);
+        var raw = star.gameObject.AddComponent<RawImage>();
         raw.raycastTarget = false;
         raw.texture = sp.texture;
         raw.uvRect = uv;
@@ -345,7 +344,7 @@ internal static class UiKit
         Texture2D? shot = null;
         try
         {
-            int size = Mathf.RoundToInt(r.width);
+            int rw = Mathf.RoundToInt(r.width);
             int rh = Mathf.RoundToInt(r.height);
             // The texture is copied through a temporary RenderTexture and read back with
             // ReadPixels, which reads from RenderTexture.active, so pixels can be scanned without
@@ -353,16 +352,16 @@ internal static class UiKit
             rt = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32);
             Graphics.Blit(tex, rt);
             RenderTexture.active = rt;
-            shot = new Texture2D(size, rh, TextureFormat.ARGB32, false);
-            shot.ReadPixels(new Rect(r.x, r.y, size, rh), 0, 0);
+            shot = new Texture2D(rw, rh, TextureFormat.ARGB32, false);
+            shot.ReadPixels(new Rect(r.x, r.y, rw, rh), 0, 0);
             shot.Apply(false);
             var px = shot.GetPixels32();
             // boîte englobante des pixels opaques
-            int minx = size, miny = rh, maxx = -1, maxy = -1;
+            int minx = rw, miny = rh, maxx = -1, maxy = -1;
             for (int y = 0; y < rh; y++)
-                for (int x = 0; x < size; x++)
+                for (int x = 0; x < rw; x++)
                 {
-                    if (px[y * size + x].a <= 40) continue;
+                    if (px[y * rw + x].a <= 40) continue;
                     if (x < minx) minx = x;
                     if (x > maxx) maxx = x;
                     if (y < miny) miny = y;
@@ -370,7 +369,7 @@ internal static class UiKit
                 }
             // A box wider or taller than 70% of the sprite is taken to be the whole icon rather
             // than a corner star, so the fixed corner crop is used instead.
-            if (maxx < 0 || maxx - minx > size * 0.7f || maxy - miny > rh * 0.7f)
+            if (maxx < 0 || maxx - minx > rw * 0.7f || maxy - miny > rh * 0.7f)
             {
                 // rien de trouvé ou une zone trop grande : on garde le coin par défaut
                 Plugin.Log.LogInfo($"Star {name}: pixels not where expected ({(maxx < 0 ? "none" : $"{minx}..{maxx} x {miny}..{maxy}")}), using the corner");
@@ -380,7 +379,7 @@ internal static class UiKit
             // spanning x 10..29 and y 12..25 gives s = 22 around centre (20, 19).
             int s = Mathf.Max(maxx - minx, maxy - miny) + 3;
             float cx = (minx + maxx + 1) * 0.5f, cy = (miny + maxy + 1) * 0.5f;
-            Plugin.Log.LogInfo($"Star {name}: pixels {minx}..{maxx} x {miny}..{maxy} of {size}x{rh}");
+            Plugin.Log.LogInfo($"Star {name}: pixels {minx}..{maxx} x {miny}..{maxy} of {rw}x{rh}");
             // Converts the square from sprite-local pixels to 0..1 UVs of the whole texture, since
             // the RawImage samples the full atlas texture.
             return new Rect((r.x + cx - s * 0.5f) / tw, (r.y + cy - s * 0.5f) / th, s / tw, s / th);
@@ -434,27 +433,27 @@ internal static class UiKit
 
     public static Button SmallButton(Transform parent, string glyph, UnityEngine.Events.UnityAction onClick)
     {
-        var go = Rect("Btn" + glyph, parent);
-        var le = go.gameObject.AddComponent<LayoutElement>();
+        var rt = Rect("Btn" + glyph, parent);
+        var le = rt.gameObject.AddComponent<LayoutElement>();
         le.preferredWidth = le.minWidth = 16f;
         le.preferredHeight = 16f;
         le.flexibleWidth = 0f;
-        var img = Img(go, SprValueCell, true);
-        Text(Stretch(Rect("Label", go)), glyph, "small_font_bold", TextHeader,
+        var img = Img(rt, SprValueCell, true);
+        Text(Stretch(Rect("Label", rt)), glyph, "small_font_bold", TextHeader,
             TextAlignmentOptions.Center, 16f);
-        return Button(go, onClick, img);
+        return Button(rt, onClick, img);
     }
 
     public static Button CloseButton(Transform parent, UnityEngine.Events.UnityAction onClick)
     {
-        var go = Rect("Close", parent);
-        var le = go.gameObject.AddComponent<LayoutElement>();
+        var rt = Rect("Close", parent);
+        var le = rt.gameObject.AddComponent<LayoutElement>();
         le.preferredWidth = le.minWidth = 26f;
         le.preferredHeight = 26f;
         le.flexibleWidth = 0f;
-        var img = Img(go, SprClose, true);
+        var img = Img(rt, SprClose, true);
         img.preserveAspect = true;
-        return Button(go, onClick, img);
+        return Button(rt, onClick, img);
     }
 
     public static HorizontalLayoutGroup HRow(RectTransform rt, float spacing, int padL = 0, int padR = 0)
@@ -561,8 +560,8 @@ internal static class UiKit
         header.offsetMax = new Vector2(-11f, -11f);
         Img(header, SprHeader);
 
-        var title0 = Stretch(Rect("Title", header), 12, 0, 12, 0);
-        titleText = Text(title0, title, "small_font_bold", TextHeader, TextAlignmentOptions.Center, 16f);
+        var titleRect = Stretch(Rect("Title", header), 12, 0, 12, 0);
+        titleText = Text(titleRect, title, "small_font_bold", TextHeader, TextAlignmentOptions.Center, 16f);
         return root;
     }
 
