@@ -794,7 +794,7 @@ namespace GK2ShoppingList
             }
             else
             {
-                _clearKeyArmedUntil = Time.unscaledTime + 4f;
+                _clearKeyArmedUntil = Time.unscaledTime + ListWindow.ConfirmTime;
                 Say(Str.ClearConfirm(List.Tasks.Count));
             }
         }

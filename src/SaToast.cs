@@ -44,7 +44,7 @@ namespace GK2ShoppingList
                     _root.pivot = new Vector2(.5f, 0f);
                     _root.anchoredPosition = new Vector2(0f, 26f);
                     _root.sizeDelta = new Vector2(760f, 30f);
-                    UiKit.Img(_root, "craft_window-craft_plate");
+                    UiKit.Img(_root, UiKit.SprPlate);
                     _text = UiKit.Text(UiKit.Stretch(UiKit.Rect("T", _root), 10f, 0f, 10f, 0f), "", "small_font",
                         UiKit.Gold, TextAlignmentOptions.Center, 14f);
                     _root.gameObject.SetActive(false);
