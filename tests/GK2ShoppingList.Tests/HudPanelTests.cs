@@ -1,6 +1,6 @@
 namespace GK2ShoppingList.Tests;
 
-// J5 the panel on the game's screen: played from the host.
+// The panel on the game's screen: played from the host.
 public class HudPanelTests
 {
     [Fact]

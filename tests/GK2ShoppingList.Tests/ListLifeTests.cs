@@ -2,7 +2,7 @@ using System.Text;
 
 namespace GK2ShoppingList.Tests;
 
-// J9 crossing off by itself, J10 one list per save slot, J15 another mod's calls: played from the host.
+// Crossing off by itself, one list per save slot, another mod's calls: played from the host.
 public class ListLifeTests
 {
     static string Lists(string root) => Path.Combine(root, "persistent", "ShoppingList");

@@ -1,6 +1,6 @@
 namespace GK2ShoppingList.Tests;
 
-// J4 the list window, J8 town orders: played from the host as a player would.
+// The list window, town orders: played from the host as a player would.
 public class ListWindowTests
 {
     // The window's part of a screen printout: from its title on.

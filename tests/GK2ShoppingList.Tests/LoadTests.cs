@@ -1,6 +1,6 @@
 namespace GK2ShoppingList.Tests;
 
-// J1 load, J11 language, J13 GK2.Framework, J14 diagnostics: the plugin as the host loads it.
+// Load, language, GK2.Framework, diagnostics: the plugin as the host loads it.
 public class LoadTests
 {
     [Fact]

@@ -1,6 +1,6 @@
 namespace GK2ShoppingList.Tests;
 
-// J2 add under the cursor, J3 gamepad, J6 chest icons, J7 take from a chest: played from the host.
+// Add under the cursor, gamepad, chest icons, take from a chest: played from the host.
 public class PlayTests
 {
     static readonly string[] AddTable =

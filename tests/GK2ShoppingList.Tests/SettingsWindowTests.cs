@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace GK2ShoppingList.Tests;
 
-// J12 the shared settings window: played from the host as a player would.
+// The shared settings window: played from the host as a player would.
 public class SettingsWindowTests
 {
     // A value of the .cfg under its section.
