@@ -16,7 +16,7 @@ using UnityEngine.UI;
 namespace GK2ShoppingList
 {
     [BepInPlugin(Guid, "GK2 Shopping List", "0.11.0")]
-    [BepInDependency("ru.garsatro.gk2.framework", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(Framework.FrameworkGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public sealed class Plugin : BaseUnityPlugin
     {
         public const string Guid = "gk2.shoppinglist";
